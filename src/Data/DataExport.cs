@@ -1,0 +1,67 @@
+using CalroVex.Utils.PyThunk;
+using CalroVex.Utils.MainApp;
+using CalroVex.CommonComponents.ApplicationSupport;
+using CalroVex.CommonComponents.ResultsHandler;
+using TAUtils.Export.Excel;
+using CalroVex.CommonComponents.Variables;
+using CalroVex.CommonComponents.General;
+using TAUtils.ExportBase;
+using System.Windows.Forms;
+
+
+namespace CalroVex.CommonComponents.PyThunk.Data
+{
+    /// <summary>
+    /// Script-facing export calls. The overloads that take a DataSet always return false, so the
+    /// active-document overloads return false too.
+    /// </summary>
+    public class DataExport
+    {
+        public static bool ExportToExcel(string excelFileName, bool useWorkSheets, bool useParameters)
+        {
+            if (DataProxy.HasActiveDoc)
+            {
+                return ExportToExcel(DataProxy.GetActiveDoc(), excelFileName, useWorkSheets, useParameters);
+            }
+            else
+            {
+                // With no active document an error is posted before returning false.
+                PyNotify.PostErrorAbort(PyNotifyId.NoActiveDoc);
+                return false;
+            }
+        }
+
+        public static bool ExportToText(string excelFileName, bool useTab, bool useParameters)
+        {
+            if (DataProxy.HasActiveDoc)
+            {
+                return ExportToText(DataProxy.GetActiveDoc(), excelFileName, useTab, useParameters);
+            }
+            else
+            {
+                PyNotify.PostErrorAbort(PyNotifyId.NoActiveDoc);
+                return false;
+            }
+        }
+
+
+        public static bool ExportToExcel(DataSet ds, string excelFileName, bool useWorkSheets, bool useParameters)
+        {
+            return false;
+        }
+
+        public static bool ExportToText(DataSet ds, string excelFileName, bool useTab, bool useParameters)
+        {
+            return false;
+        }
+
+
+        private static IDataHelper dataHelper
+        {
+            get
+            {
+                return (MainApp.App as IHasPyThunkInterfaceFactory).PyThunkInterfaceFactory.DataHelper;
+            }
+        }
+    }
+}
