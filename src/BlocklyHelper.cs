@@ -132,7 +132,7 @@ namespace CalroVex.CommonComponents.PyThunk
                 // null right after this method returns.
                 MainApp.App.BeginInvokeForUI(new Action(() =>
                 {
-                    timerForm = new CalroVex.Euphyllia.PyThunkHelpers.UI.CountDownTimer(timeInSeconds, windowed, dismissable, prompt);
+                    timerForm = new UI.TimerForm(timeInSeconds, windowed, dismissable, prompt);
                     timerForm.FormClosed += onTimer_FormClosed;
                     if (!timerForm.IsDisposed)
                     {
@@ -495,7 +495,7 @@ namespace CalroVex.CommonComponents.PyThunk
         bool _incountdown = false;
         DateTime startTime = DateTime.MinValue;
         int countDownTime = 0;
-        CalroVex.Euphyllia.PyThunkHelpers.UI.CountDownTimer timerForm = null;
+        UI.TimerForm timerForm = null;
         #endregion
     }
 }

@@ -1,11 +1,9 @@
 using CalroVex.Utils.PyThunk;
-using CalroVex.Utils.MainApp;
+using MainApp = CalroVex.Utils.MainApp;
 using CalroVex.CommonComponents.ApplicationSupport;
 using CalroVex.CommonComponents.ResultsHandler;
-using TAUtils.Export.Excel;
 using CalroVex.CommonComponents.Variables;
 using CalroVex.CommonComponents.General;
-using TAUtils.ExportBase;
 using System.Windows.Forms;
 
 

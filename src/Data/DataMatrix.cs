@@ -6,7 +6,8 @@ using CalroVex.CommonComponents.General;
 using CalroVex.CommonComponents.ResultsHandler;
 using CalroVex.CommonComponents.Variables;
 using CalroVex.Utils.PyThunk;
-using CalroVex.Utils.MainApp;
+using ResultsColumn = CalroVex.CommonComponents.ResultsHandler.ResultsColumn;
+using MainApp = CalroVex.Utils.MainApp;
 
 
 namespace CalroVex.CommonComponents.PyThunk.Data
@@ -257,14 +258,14 @@ namespace CalroVex.CommonComponents.PyThunk.Data
         {
             Variable var = CalroVex.CommonComponents.Variables.VariablesManager.Instance.FindVariable(variableId);
             if (var == null) return string.Format("Unknown variable {0}", variableId);
-            return var.GetCurrentName(((IVariablesApp)CalroVex.Utils.MainApp.MainApp.App).VariablesHandler.VariablePreferences, "{0}", null);
+            return var.GetCurrentName(((IVariablesApp)CalroVex.Utils.MainApp.App).VariablesHandler.VariablePreferences, "{0}", null);
         }
         // Return the display units of the requested variable
         public string GetVectorDisplayUnit(Guid variableId)
         {
             Variable var = CalroVex.CommonComponents.Variables.VariablesManager.Instance.FindVariable(variableId);
             if (var == null) return "?";
-            return var.GetCurrentUnits(((IVariablesApp)CalroVex.Utils.MainApp.MainApp.App).VariablesHandler.VariablePreferences, null);
+            return var.GetCurrentUnits(((IVariablesApp)CalroVex.Utils.MainApp.App).VariablesHandler.VariablePreferences, null);
         }
 
         /// <summary>

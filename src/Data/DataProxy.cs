@@ -201,7 +201,7 @@ namespace CalroVex.CommonComponents.PyThunk.Data
             if (fileName == null)
             {
                 fileName = activeDoc.FileName;
-                fileName = FileProxy.ShowTriosFileSave(fileName: fileName);
+                fileName = FileProxy.ShowTriosFileSave(null, fileName);
             }
 
             // Forces the .tri extension. For example, "run1.dat" becomes "run1.tri", and "run1"
@@ -223,7 +223,7 @@ namespace CalroVex.CommonComponents.PyThunk.Data
             if (fileName == null)
             {
                 fileName = activeDoc.FileName;
-                fileName = FileProxy.ShowTriosFileSave(fileName: fileName);
+                fileName = FileProxy.ShowTriosFileSave(null, fileName);
             }
 
             // Forces the .txt extension in the same way that SaveAsActiveDocument forces .tri.

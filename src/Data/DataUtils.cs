@@ -51,7 +51,7 @@ namespace CalroVex.CommonComponents.PyThunk.Data
             Dictionary<string, Guid> d = new Dictionary<string, Guid>();
 
             // Advanced and Service users also see variables that are flagged EngineeringModeOnly.
-            bool fShowAll = ((CalroVex.Utils.MainApp.MainApp.App.UserLevel == TAUtils.Utils.UserLevel.Advanced) || (CalroVex.Utils.MainApp.MainApp.App.UserLevel == TAUtils.Utils.UserLevel.Service));
+            bool fShowAll = ((CalroVex.Utils.MainApp.App.UserLevel == TAUtils.Utils.UserLevel.Advanced) || (CalroVex.Utils.MainApp.App.UserLevel == TAUtils.Utils.UserLevel.Service));
 
             // We'll accept and map both regular and extended variables in a given matrix
             List<Guid> lstVariables = getStandardVisibleVariables(rm);
@@ -136,7 +136,7 @@ namespace CalroVex.CommonComponents.PyThunk.Data
 
         private static IVariableDisplay getVariable(Guid scalarId)
         {
-            IVariablesHandler varHandler = (CalroVex.Utils.MainApp.MainApp.App as IVariablesApp).VariablesHandler;
+            IVariablesHandler varHandler = (CalroVex.Utils.MainApp.App as IVariablesApp).VariablesHandler;
             IVariableDisplay v = null;
             ScalarDefinition sd = ScalarManager2.Instance.GetScalarDefinition(scalarId);
             if (sd != null)

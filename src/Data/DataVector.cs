@@ -7,7 +7,6 @@ using CalroVex.CommonComponents.ResultsHandler;
 using CalroVex.CommonComponents.Variables;
 using CalroVex.Utils;
 using CalroVex.CommonComponents.PyThunk.Instrument.RheologyProcedure;
-using CalroVex.CommonComponents.ResultsHandler.Results;
 
 /// <summary>
 /// The smallest increment of result data available to a DataSet through the API. Raw Data is

@@ -11,8 +11,6 @@ using MercuryCommonPublicInterfaces;
 using CalroVex.MercuryCommonCalibrationService;
 using CalroVex.MercuryCommonTestService;
 using CalroVex.InstrumentSupport;
-using MercuryDeviceSupport;
-using CalroVex.Utils.MainApp;
 using System.Windows;
 
 

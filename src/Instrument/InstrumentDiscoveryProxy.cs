@@ -3,7 +3,6 @@ using System.Threading;
 using CalroVex.CommonComponents.ResultsHandler.InstrumentGeneral;
 using CalroVex.CommonComponents.ResultsHandler;
 using CalroVex.CommonComponents.PyThunk.Data;
-using CalroVex.CommonComponents.PyThunk.Instrument.ThermalProcedure;
 using CalroVex.Utils;
 
 namespace CalroVex.CommonComponents.PyThunk.Instrument {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using CommonServiceLocator;
-using CalroVex.CommonComponents.PyThunk.Instrument.Interfaces;
 using CalroVex.InstrumentSupport;
 using CalroVex.MercuryCommonTestService;
-using CalroVex.MercuryCommonTestService.Model;
 using CalroVex.MercuryCommonExecutionService;
 using Unity;
 using System;

@@ -3,7 +3,6 @@ using System.IO;
 using CalroVex.CommonComponents.Variables;
 using CalroVex.CommonComponents.ResultsHandler;
 using CalroVex.CommonComponents.ResultsHandler.InstrumentGeneral;
-using CalroVex.CommonComponents.PyThunk.Instrument.ThermalProcedure;
 using CalroVex.CommonComponents.PyThunk.Instrument.RheologyProcedure;
 using CalroVex.Utils.PyThunk;
 using CalroVex.CommonComponents.PyThunk.Data;

@@ -1,8 +1,7 @@
 using System.Linq;
 using CalroVex.Utils.PyThunk.Units;
 using CalroVex.CommonComponents.Variables;
-using CalroVex.Utils.MainApp;
-using CalroVex.RPC.Common;
+using MainApp = CalroVex.Utils.MainApp;
 using CalroVex.Utils.PyThunk;
 using Newtonsoft.Json;
 
