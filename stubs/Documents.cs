@@ -147,6 +147,8 @@ namespace CalroVex.CommonComponents.ApplicationSupport.Results
                 ["ProcedureType"] = (int)zone.ProcedureType,
                 ["RampType"] = zone.RampType,
                 ["Columns"] = columns,
+                ["Attachments"] = new JArray(Enumerable.Range(0, m.PointCount).SelectMany(row => m.GetPointAttachments(row).Select(a =>
+                    new JObject { ["Row"] = row, ["Type"] = a.Type.ToString(), ["Value"] = Convert.ToString(a.TheAttachment) }))),
             };
         }
 
@@ -236,6 +238,8 @@ namespace CalroVex.CommonComponents.ApplicationSupport.Results
                     if (zone.Matrix.PointCount < values.Length) zone.Matrix.PointCount = values.Length;
                     zone.Matrix.SetValues(zone.Matrix.GetVariableIndex(v.Id), 0, values.Length, values, FromExperiment.Yes);
                 }
+                foreach (JObject a in (JArray)z["Attachments"] ?? new JArray())
+                    zone.Matrix.AddAttachment((int)a["Row"], new Attachment((AttachmentType)Enum.Parse(typeof(AttachmentType), (string)a["Type"]), (string)a["Value"]));
             }
             doc.Dirty = false;
             return doc;

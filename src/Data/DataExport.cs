@@ -10,8 +10,8 @@ using System.Windows.Forms;
 namespace CalroVex.CommonComponents.PyThunk.Data
 {
     /// <summary>
-    /// Script-facing export calls. The overloads that take a DataSet always return false, so the
-    /// active-document overloads return false too.
+    /// Script-facing export calls. The overloads that take a DataSet hand the export of its
+    /// document to the data helper; the active-document overloads use the active DataSet.
     /// </summary>
     public class DataExport
     {
@@ -45,12 +45,12 @@ namespace CalroVex.CommonComponents.PyThunk.Data
 
         public static bool ExportToExcel(DataSet ds, string excelFileName, bool useWorkSheets, bool useParameters)
         {
-            return false;
+            return dataHelper.ExportFileToExcel(ds.Results.Doc, excelFileName, TextColumnSeparator.Tab, useWorkSheets, useParameters);
         }
 
         public static bool ExportToText(DataSet ds, string excelFileName, bool useTab, bool useParameters)
         {
-            return false;
+            return dataHelper.ExportToText(ds.Results.Doc, excelFileName, useTab ? TextColumnSeparator.Tab : TextColumnSeparator.Comma, useParameters);
         }
 
 
