@@ -54,11 +54,12 @@ namespace PyThunk.Tests
             new Thread(() =>
             {
                 Form f = null;
-                while (f == null)
+                for (int i = 0; f == null && i < 100; i++)
                 {
                     Thread.Sleep(100);
                     f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == "Save TRIOS File");
                 }
+                if (f == null) return;
                 f.Invoke(new Action(() =>
                 {
                     all(f).OfType<ComboBox>().ElementAt(1).Text = fileName;
