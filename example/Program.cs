@@ -67,6 +67,7 @@ namespace ScriptHost
         {
             var engine = Python.CreateEngine();
             engine.Runtime.LoadAssembly(typeof(TriosProxy).Assembly);
+            engine.Runtime.LoadAssembly(typeof(StandInApp).Assembly);
             var scope = engine.CreateScope();
             var scriptThread = Thread.CurrentThread;
             NotificationCenter.Manager.addObserver(0, "SH_ERRORABORT", note =>
