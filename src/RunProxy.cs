@@ -103,9 +103,8 @@ namespace CalroVex.CommonComponents.PyThunk
         }
 
         /// <summary>
-        /// This always yields default(RunState), so the loops above exit after their first state
-        /// check, and IsOnline and RunState reflect only that default.
+        /// The run state of the application's instrument.
         /// </summary>
-        private RunState _runState { get { return default(RunState); } }
+        private RunState _runState { get { return (CalroVex.Utils.MainApp.App as IHasInstrument).Instrument.RunState; } }
     }
 }

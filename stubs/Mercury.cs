@@ -184,7 +184,7 @@ namespace CalroVex.MercuryStandIn
         public void Add(ITest test)
         {
             Queue.Add(test);
-            HostLog.Write(string.Format("test queued #{0} {1} sample={2} status={3}", Queue.Count, test.Status, test.SampleName, test.Status));
+            HostLog.Write(string.Format("test queued #{0} sample={1} status={2}", Queue.Count, test.SampleName, test.Status));
         }
 
         /// <summary>A procedure file is JSON: {"Segments": [{"Name": ..., "Values": {...}}]}; it becomes the current test's method.</summary>
