@@ -42,7 +42,7 @@ namespace PyThunk.Tests
         static InstrumentRheoProxy start(out StandInApp app, InstrumentType type = InstrumentType.ARG2, bool online = true)
         {
             app = Host.Start(type, online);
-            app.Instrument.RunSeconds = 0.5;
+            app.Instrument.RunSeconds = 1.5;      // the waits sleep 2 s at least
             return (InstrumentRheoProxy)new TriosProxy().instrument_proxy;
         }
 
@@ -284,7 +284,7 @@ namespace PyThunk.Tests
             app.Instrument.RunSeconds = 60;
             inst.CreateNewExperiment();
             inst.RunTest();
-            Assert.True(rt.WaitForRealTime());
+            Assert.True(rt.WaitForRealTime() && rt.WaitForRealTime());
             Assert.True(rt.GetSignalValue("Step time") > 0);
             inst.StopTest();
         }
