@@ -350,7 +350,7 @@ namespace CalroVex.CommonComponents.PyThunk
                 // Every open MsgForm with a matching FormId is closed, and the rest are left
                 // alone. If no form matches, for example because it is already closed, nothing
                 // happens.
-                foreach (Form f in Application.OpenForms)
+                foreach (Form f in new System.Collections.ArrayList(Application.OpenForms))
                 {
                     if (f is MsgForm)
                     {

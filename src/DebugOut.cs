@@ -31,7 +31,7 @@ namespace CalroVex.CommonComponents.PyThunk
 
         public DebugOutForm()
         {
-            form();
+            form().Show();
         }
 
         /// underlying instance interface
@@ -55,8 +55,8 @@ namespace CalroVex.CommonComponents.PyThunk
         /// Standard output output news
         public void StdOutText(string s)
         {
-            // Messages are dropped until the list box has a window handle, because BeginInvoke
-            // needs one.
+            // BeginInvoke needs the list box's window handle, which it gets when the form is shown;
+            // after the form has closed, messages are dropped.
             if (!_lb.IsHandleCreated)
                 return;
             // BeginInvoke queues the add on the list box's UI thread, so callers on other threads

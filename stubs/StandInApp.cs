@@ -162,9 +162,12 @@ namespace CalroVex.HostStandIn
 
         public CommandConsumer(StandInApp app) { this.app = app; }
 
-        /// <summary>File commands need an active document, graph commands an active graph view.</summary>
+        /// <summary>File commands need an active document, graph commands an active graph view.
+        /// Menu commands belong to the UI thread, as the host's menus do.</summary>
         public bool TweakMenuItem(MenuItemWrapper cmd)
         {
+            if (app.MainForm.InvokeRequired)
+                throw new InvalidOperationException("command " + cmd.Command + " called off the UI thread");
             var doc = app.ActiveResultsDoc;
             if (fileCommands.Contains(cmd.Command)) cmd.Enabled = doc != null;
             else if (graphCommands.Contains(cmd.Command)) cmd.Enabled = doc != null && doc.ActiveViewType == AppViewType.Graph;
