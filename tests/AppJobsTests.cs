@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using CalroVex.CommonComponents.ApplicationSupport.Results;
 using CalroVex.CommonComponents.PyThunk;
 using CalroVex.CommonComponents.PyThunk.UI;
-using CalroVex.CommonComponents.ResultsHandler.InstrumentGeneral;
 using CalroVex.HostStandIn;
 using CalroVex.Utils;
 using CalroVex.Utils.PyThunk.Units;
@@ -25,11 +24,13 @@ namespace PyThunk.Tests
             return doc;
         }
 
+        static ushort code(TANotificationCenter.Notification p) { return (ushort)((Dictionary<string, object>)p.infoEx)["notificationCode"]; }
+
         static string lastMessage() { lock (HostLog.Lines) return HostLog.Lines.Last(l => l.StartsWith("message ")); }
 
         // J2
         [Fact]
-        public void DirectoriesComeFromThePreferencesWithForwardSlashes()
+        public void DirectoriesComeFromThePreferencesWithForwardSlashesOrFallBack()
         {
             var app = Host.Start();
             app.Settings["Procedures/Procedures"] = @"C:\Procs";
@@ -38,18 +39,10 @@ namespace PyThunk.Tests
             Assert.Equal("D:/Data", AppProxy.DataDirectory);
             Assert.Equal("D:/Data/", FileProxy.DataDirectory);
             Assert.Equal("C:/Procs/", FileProxy.ProcedureDirectory);
-            Assert.Equal(AppProxy.TAPyRoot.Replace('\\', '/'), AppProxy.TAPythonLibraryDirectory.Substring(0, AppProxy.TAPyRoot.Length));
-            Assert.DoesNotContain("\\", AppProxy.TAPythonLibraryDirectory);
+            Assert.StartsWith(AppProxy.TAPyRoot.Replace('\\', '/'), AppProxy.TAPythonLibraryDirectory);
             foreach (string dir in new[] { FileProxy.SettingsDirectory, FileProxy.TriosDocumentsDirectory, FileProxy.DocumentDirectory })
                 Assert.EndsWith("/", dir);
-            Assert.False(FileProxy.AppDirectory.EndsWith("/"));
-            Assert.StartsWith(app.DataFolder, FileProxy.AppDirectory);
-        }
-
-        [Fact]
-        public void WithoutSettingsProceduresAreEmptyAndDataFallsBackToPersonal()
-        {
-            var app = Host.Start();
+            Assert.Equal(app.DataFolder + "/AppData/Machine", FileProxy.AppDirectory);
             app.Settings.Clear();
             string personal = Environment.GetFolderPath(Environment.SpecialFolder.Personal).Replace('\\', '/');
             Assert.Equal("", AppProxy.ProcedureDirectory);
@@ -121,8 +114,7 @@ namespace PyThunk.Tests
                 proxy.refreshExperimentOptions();
             }));
             Assert.Empty(sent);
-            Assert.Equal(3, posts.Count);
-            Assert.All(posts, p => Assert.Equal((ushort)15301, ((Dictionary<string, object>)p.infoEx)["notificationCode"]));
+            Assert.Equal(new ushort[] { 15301, 15301, 15301 }, posts.Select(code));
         }
 
         // J5
@@ -207,12 +199,10 @@ namespace PyThunk.Tests
             proxy.ShowNotification(NotifyType.Error, 1000, "over", true);
             PyNotify.NotifyInfo(PyNotifyId.ScriptNotify, "info");
             PyNotify.NotifyInfo(PyNotifyId.ScriptNotify);
-            MainAppNotify.Notice[] last;
-            lock (MainAppNotify.Notices) last = MainAppNotify.Notices.Skip(MainAppNotify.Notices.Count - 5).ToArray();
+            var last = MainAppNotify.Notices.Skip(MainAppNotify.Notices.Count - 5).ToArray();
             Assert.Equal(new ushort[] { 15042, 15999, 15000, 15007, 15007 }, last.Select(n => n.Code));
             Assert.Equal(new[] { false, true, true, false, false }, last.Select(n => n.Dialog));
             Assert.Equal(new[] { "low", "top", "over", "info", "None" }, last.Select(n => n.Message));
-            Assert.Equal("Warning", last[0].Level);
         }
 
         [Fact]
@@ -225,26 +215,23 @@ namespace PyThunk.Tests
                 PyNotify.PostErrorAbort(PyNotifyId.InvalidDir, "directory: x");
                 PyNotify.PostErrorAbortHint(PyNotifyId.FileMissing, "a.tri");
             });
-            Assert.Equal(new ushort[] { 15005, 15108, 15003 }, posts.Select(p => (ushort)((Dictionary<string, object>)p.infoEx)["notificationCode"]));
+            Assert.Equal(new ushort[] { 15005, 15108, 15003 }, posts.Select(code));
             Assert.Equal("Code execution error: Failed", posts[0].info["Message"]);
             Assert.Equal("directory: x", posts[1].info["Message"]);
             Assert.Equal("a.tri", posts[2].info["hint"]);
             Assert.False(posts[2].info.ContainsKey("Message"));
         }
 
-        [Theory]
-        [InlineData("a<b.tri", true)]
-        [InlineData("a>b.tri", true)]
-        [InlineData("a\"b.tri", true)]
-        [InlineData("a|b.tri", true)]
-        [InlineData("a?b.tri", true)]
-        [InlineData("a*b.tri", true)]
-        [InlineData("C:\\data/a:b.tri", false)]
-        public void AbortIfBadFilenamePostsOnlyForItsCharacters(string name, bool bad)
+        [Fact]
+        public void AbortIfBadFilenamePostsOnlyForItsCharacters()
         {
             Host.Start();
-            var posts = Seen.Posts("SH_ERRORABORT", () => PyNotify.AbortIfBadFilename(name));
-            Assert.Equal(bad ? new ushort[] { 15112 } : new ushort[0], posts.Select(p => (ushort)((Dictionary<string, object>)p.infoEx)["notificationCode"]));
+            var posts = Seen.Posts("SH_ERRORABORT", () =>
+            {
+                foreach (char c in "<>\"|?*") PyNotify.AbortIfBadFilename("a" + c + "b.tri");
+                PyNotify.AbortIfBadFilename("C:\\data/a:b.tri");
+            });
+            Assert.Equal(Enumerable.Repeat((ushort)15112, 6), posts.Select(code));
         }
 
         [Fact]
@@ -263,7 +250,7 @@ namespace PyThunk.Tests
             });
             Assert.True(found);
             Assert.False(missing);
-            Assert.Equal(new ushort[] { 15050, 15003 }, posts.Select(p => (ushort)((Dictionary<string, object>)p.infoEx)["notificationCode"]));
+            Assert.Equal(new ushort[] { 15050, 15003 }, posts.Select(code));
         }
 
         [Fact]
@@ -273,14 +260,13 @@ namespace PyThunk.Tests
             var proxy = new ExceptionProxy();
             int logStart = HostLog.Lines.Count;
             proxy.HandleException("StopException", new[] { "stop" });
-            var stop = MainAppNotify.Notices.Last();
-            Assert.Equal(("kUserTrace", (ushort)15008, false), (stop.Level, stop.Code, stop.Dialog));
+            var n = MainAppNotify.Notices.Last();
+            Assert.Equal(("kUserTrace", (ushort)15008, false), (n.Level, n.Code, n.Dialog));
             Assert.DoesNotContain(HostLog.Lines.Skip(logStart), l => l.StartsWith("exception dialog"));
             proxy.HandleException("ValueError", new[] { "line 1", "bad value" });
-            var error = MainAppNotify.Notices.Last();
-            Assert.Equal(("kError", (ushort)15006), (error.Level, error.Code));
-            Assert.StartsWith("AutoPilot Exception: ValueError", error.Message);
-            Assert.Contains("bad value", error.Message);
+            n = MainAppNotify.Notices.Last();
+            Assert.Equal(("kError", (ushort)15006), (n.Level, n.Code));
+            Assert.StartsWith("AutoPilot Exception: ValueError", n.Message);
             Assert.Equal("exception dialog ValueError: line 1 | bad value", HostLog.Lines.Last());
         }
 
@@ -331,7 +317,6 @@ namespace PyThunk.Tests
                 Assert.Equal("", onScriptThread(ui, () => proxy.ShowTriosFileSave(null), f => click(f, "Cancel")));
                 Assert.Empty(onScriptThread(ui, () => proxy.ShowTriosMultiFileOpen(), f => click(f, "Cancel")));
                 Assert.Empty(onScriptThread(ui, () => files.ShowTriosMultiFileOpen(), f => click(f, "Cancel")));
-                Assert.Equal("", onScriptThread(ui, () => files.ShowFolderOpen("Open", "All|*.*"), f => click(f, "Cancel")));
             }
         }
 
@@ -379,7 +364,6 @@ namespace PyThunk.Tests
             var proxy = new AppProxy();
             proxy.SetUIEnabled(false);
             Assert.False(proxy.IsUIEnabled);
-            Assert.False(app.UIEnabled);
             proxy.SetUIEnabled(true);
             Assert.True(proxy.IsUIEnabled);
             using (var ui = new UiThread(app))

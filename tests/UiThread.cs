@@ -28,8 +28,6 @@ namespace PyThunk.Tests
             Assert(shown.Wait(20000), "the main window did not show");
         }
 
-        public Thread Thread { get { return thread; } }
-
         /// <summary>Runs the function on the UI thread and returns its result.</summary>
         public T Do<T>(Func<T> f) { return (T)main.Invoke(f); }
 
