@@ -35,9 +35,9 @@ namespace CalroVex.CommonComponents.PyThunk
             {
                 string tPyRoot = "";
                 // Splitting on backslash and adding "/" after each token turns Windows separators
-                // into forward slashes. The root already ends in a backslash, so its last token is
-                // empty. The result ends in a single "/", for example "C:/x/" for "C:\x\".
-                foreach (string token in TAPyRoot.Split(new char[] { '\\' }))
+                // into forward slashes. The root's trailing backslash is trimmed first, so the result
+                // ends in a single "/", for example "C:/x/" for "C:\x\".
+                foreach (string token in TAPyRoot.TrimEnd('\\').Split(new char[] { '\\' }))
                     tPyRoot += token + "/";
 
                 return tPyRoot;

@@ -39,7 +39,7 @@ namespace PyThunk.Tests
             Assert.Equal("D:/Data", AppProxy.DataDirectory);
             Assert.Equal("D:/Data/", FileProxy.DataDirectory);
             Assert.Equal("C:/Procs/", FileProxy.ProcedureDirectory);
-            Assert.StartsWith(AppProxy.TAPyRoot.Replace('\\', '/'), AppProxy.TAPythonLibraryDirectory);
+            Assert.Equal(AppProxy.TAPyRoot.Replace('\\', '/'), AppProxy.TAPythonLibraryDirectory);
             foreach (string dir in new[] { FileProxy.SettingsDirectory, FileProxy.TriosDocumentsDirectory, FileProxy.DocumentDirectory })
                 Assert.EndsWith("/", dir);
             Assert.Equal(app.DataFolder + "/AppData/Machine", FileProxy.AppDirectory);
