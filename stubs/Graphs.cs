@@ -165,9 +165,10 @@ namespace CalroVex.HostStandIn
         public bool SelectVariableRange(string name, double minValue, double maxValue) { return select(name, (v, i) => v >= minValue && v <= maxValue); }
         public bool SelectVariable(string name) { return select(name, (v, i) => true); }
 
-        ResultsDocBase newViewDoc(string root, AppViewType type)
+        /// <summary>A new document of one view; unnamed, it carries only its root and the caller names it.</summary>
+        ResultsDocBase newViewDoc(string root, AppViewType type, bool named = true)
         {
-            var d = new ResultsDocBase(app.NewDocumentName(root)) { MustSaveAs = true };
+            var d = new ResultsDocBase(named ? app.NewDocumentName(root) : root) { MustSaveAs = true };
             d.Views.Clear();
             d.AddView(root, type);
             app.AddDocument(d);
@@ -183,8 +184,8 @@ namespace CalroVex.HostStandIn
                     State(overlay.ActiveView).ZoneIds.Add(d.Results[z].Id);
         }
 
-        public IAppDoc CreateNewOverlay() { return newViewDoc("Overlay", AppViewType.Overlay); }
-        public IAppDoc CreateNewControlChart() { return newViewDoc("Control chart", AppViewType.Graph); }
+        public IAppDoc CreateNewOverlay() { return newViewDoc("Overlay", AppViewType.Overlay, false); }
+        public IAppDoc CreateNewControlChart() { return newViewDoc("Control chart", AppViewType.Graph, false); }
 
         public List<object> BuildGraphCuves()
         {

@@ -35,8 +35,11 @@ namespace CalroVex.HostStandIn
             HostLog.Write("UI " + (enabled ? "enabled" : "disabled"));
         }
 
+        /// <summary>A document's report: its text, shown in a report layout view that the first text adds.</summary>
         StringBuilder report(IAppDoc doc)
         {
+            var views = ((ResultsDocBase)doc).Views;
+            if (!views.Any(v => v.Type == AppViewType.ReportLayout)) views.Add(new AppView("Report", AppViewType.ReportLayout));
             if (!Reports.ContainsKey(doc)) Reports[doc] = new StringBuilder();
             return Reports[doc];
         }
