@@ -51,7 +51,7 @@ namespace PyThunk.Tests
             var a = new AnalysisProxy();
             string file = Path.Combine(app.DataFolder, "a.json");
             a.LoadAnalysisDocument(file);
-            using (var aborts = new AbortIds())
+            using (var aborts = new Aborts())
             {
                 Assert.False(a.ApplyLibraryModel("Bogus"));
                 ds.AddMatrix();
@@ -137,9 +137,9 @@ namespace PyThunk.Tests
             var ds = GraphData.Temps(rising);
             var a = new AnalysisProxy();
             a.CreateModel("Peak", ds.GetMatrix(0), "time", "temp");
-            Assert.True(GraphData.WithInput("5\n", a.EditModel));
+            Assert.True(Host.Answering("5\n", a.EditModel));
             Assert.Equal(35.0, a.GetOutputParameter("height"));
-            Assert.Equal("LineFit", GraphData.WithInput("linefit\n", () => a.SelectModel(ds.GetMatrix(0))));
+            Assert.Equal("LineFit", Host.Answering("linefit\n", () => a.SelectModel(ds.GetMatrix(0))));
         }
 
         [Fact]

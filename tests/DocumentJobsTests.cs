@@ -17,25 +17,6 @@ using Xunit;
 
 namespace PyThunk.Tests
 {
-    /// <summary>Collects the SH_ERRORABORT posts while it lives, each as "Id" or "Id:hint".</summary>
-    sealed class Aborts : IDisposable
-    {
-        const int Session = 7207;
-        public readonly List<string> Posts = new List<string>();
-
-        public Aborts()
-        {
-            NotificationCenter.Manager.addObserver(Session, "SH_ERRORABORT", n =>
-            {
-                var note = (Notification)n;
-                var id = (PyNotifyId)((ushort)((Dictionary<string, object>)note.infoEx)["notificationCode"] - 15000);
-                Posts.Add(id + (note.info.TryGetValue("hint", out string hint) ? ":" + hint : ""));
-            });
-        }
-
-        public void Dispose() { NotificationCenter.Manager.removeObservers(Session); }
-    }
-
     static class Docs
     {
         /// <summary>A new document (through src) with a Time column of the values, saved under the name in the data folder.</summary>
@@ -249,16 +230,7 @@ namespace PyThunk.Tests
             var app = Host.Start();
             var paths = new[] { "a.tri", "b.tri", "c.tri" }.Select(n => Docs.Saved(app, n, 1)).ToList();
             foreach (var doc in app.Documents) new DataSet(doc).GetMatrix(0).GetVector("time").SetDoubleValue(9, 0);
-            var stdin = Console.In;
-            Console.SetIn(new StringReader(answers));
-            try
-            {
-                DataProxy.SaveAndCloseAllDocuments(CloseMode.Prompt);
-            }
-            finally
-            {
-                Console.SetIn(stdin);
-            }
+            Host.Answering(answers, () => { DataProxy.SaveAndCloseAllDocuments(CloseMode.Prompt); return 0; });
             Assert.Equal(saved, string.Concat(paths.Select(p => File.ReadAllText(p).Contains("9.0") ? "1" : "0")));
             Assert.Equal(0, DataProxy.DocCount);
         }

@@ -13,23 +13,6 @@ using Xunit;
 
 namespace PyThunk.Tests
 {
-    /// <summary>The ids of the SH_ERRORABORT posts while it lives.</summary>
-    sealed class AbortIds : IDisposable
-    {
-        const int Session = 8021;
-        readonly List<PyNotifyId> ids = new List<PyNotifyId>();
-
-        public PyNotifyId[] Ids { get { return ids.ToArray(); } }
-
-        public AbortIds()
-        {
-            NotificationCenter.Manager.addObserver(Session, "SH_ERRORABORT", n =>
-                ids.Add((PyNotifyId)((ushort)((Dictionary<string, object>)((Notification)n).infoEx)["notificationCode"] - 15000)));
-        }
-
-        public void Dispose() { NotificationCenter.Manager.removeObservers(Session); }
-    }
-
     static class GraphData
     {
         /// <summary>A new active document (through src) with a zone per array: time 0, 1, 2... and temp the values.</summary>
@@ -48,15 +31,6 @@ namespace PyThunk.Tests
         public static GraphState Active(StandInApp app) { return ((GraphHelper)app.PyThunkInterfaceFactory.GraphHelper).Active; }
 
         public static ResultsDocBase Doc(DataSet ds) { return ds.Results.Doc; }
-
-        /// <summary>Runs the call with the console dialogs reading the input.</summary>
-        public static T WithInput<T>(string input, Func<T> call)
-        {
-            var stdin = Console.In;
-            Console.SetIn(new StringReader(input));
-            try { return call(); }
-            finally { Console.SetIn(stdin); }
-        }
     }
 
     public class GraphJobsTests
@@ -92,7 +66,7 @@ namespace PyThunk.Tests
             var app = Host.Start();
             GraphData.Temps(rising);
             var g = new GraphProxy();
-            using (var aborts = new AbortIds())
+            using (var aborts = new Aborts())
             {
                 g.AddAnnotationToActiveGraph("a", "blue", 10, 10);
                 g.AddAnnotationToActiveGraph("a", "", 10, 10);
@@ -114,7 +88,7 @@ namespace PyThunk.Tests
             Assert.Equal(new[] { true, false, false }, new[] { g.IsGraphView, g.IsOverlay, g.IsSpreadsheetView });
             doc.AddView("Sheet", AppViewType.Spreadsheet);
             Assert.Equal(new[] { false, false, true }, new[] { g.IsGraphView, g.IsOverlay, g.IsSpreadsheetView });
-            using (var aborts = new AbortIds())
+            using (var aborts = new Aborts())
             {
                 Assert.False(g.SetActiveGraphVariables("time", "temp", "", "", ""));
                 Assert.Empty(aborts.Ids);
@@ -135,7 +109,7 @@ namespace PyThunk.Tests
             string vars = Path.Combine(app.DataFolder, "vars.txt"), settings = Path.Combine(app.DataFolder, "graph.txt");
             File.WriteAllLines(vars, new[] { "time", "temp" });
             File.WriteAllLines(settings, new[] { "grid on" });
-            using (var aborts = new AbortIds())
+            using (var aborts = new Aborts())
             {
                 Assert.False(g.LoadGraphVariables(vars + ".no"));
                 Assert.False(g.LoadGraphSettings(settings + ".no"));
@@ -159,7 +133,7 @@ namespace PyThunk.Tests
             var app = Host.Start();
             GraphData.Temps(rising);
             var g = new GraphProxy();
-            using (var aborts = new AbortIds())
+            using (var aborts = new Aborts())
             {
                 Assert.False(g.StampSelectedData(StampType.DottedVert));
                 Assert.False(g.AnnotateSelectedData("a"));
@@ -203,7 +177,7 @@ namespace PyThunk.Tests
             var doc = GraphData.Doc(GraphData.Temps(rising, rising));
             var g = new GraphProxy();
             var calls = new Func<int, bool>[] { g.GraphStepIndex, g.GraphRemoveStepIndex, g.NewGraphStepIndex, g.NewSpreadSheetStepIndex };
-            using (var aborts = new AbortIds())
+            using (var aborts = new Aborts())
             {
                 Assert.All(calls, call => Assert.True(call(1)));
                 Assert.Equal(3, doc.Views.Count);
@@ -239,7 +213,7 @@ namespace PyThunk.Tests
             var ds = GraphData.Temps(rising, rising);
             app.AddDocument(new ResultsDocBase(Path.Combine(app.DataFolder, "empty.tri")), false);
             var g = new GraphProxy();
-            using (var aborts = new AbortIds())
+            using (var aborts = new Aborts())
             {
                 Assert.False(g.SendStepToActiveGraph(1, "empty"));
                 Assert.Empty(aborts.Ids);
@@ -256,7 +230,7 @@ namespace PyThunk.Tests
         {
             var app = Host.Start();
             GraphData.Temps(rising);
-            Assert.True(GraphData.WithInput("time, temp\n", () => new GraphProxy().SetGraphVariables("ignored")));
+            Assert.True(Host.Answering("time, temp\n", () => new GraphProxy().SetGraphVariables("ignored")));
             Assert.Equal(new[] { "temp vs time" }, new GraphProxy().ActiveGraphList);
         }
 
@@ -284,7 +258,7 @@ namespace PyThunk.Tests
             var app = Host.Start();
             string template = Path.Combine(app.DataFolder, "template.txt");
             File.WriteAllText(template, "Report of {FileName}");
-            using (var aborts = new AbortIds())
+            using (var aborts = new Aborts())
             {
                 Assert.False(ReportProxy.AppendTextToReport("x"));
                 Assert.False(new ReportProxy().AddToken(ReportToken.Date));

@@ -26,15 +26,6 @@ namespace PyThunk.Tests
         }
 
         public static bool Has(this List<string> lines, string text) { return lines.Any(l => l.Contains(text)); }
-
-        /// <summary>Runs the action with the console dialogs answered from the text.</summary>
-        public static T Answering<T>(string answers, Func<T> action)
-        {
-            var old = Console.In;
-            Console.SetIn(new StringReader(answers));
-            try { return action(); }
-            finally { Console.SetIn(old); }
-        }
     }
 
     public class RheometerJobsTests
@@ -118,9 +109,9 @@ namespace PyThunk.Tests
 
             Assert.True(inst.SetSampleInformation("S1", "op", "n", "p"));
             Assert.Equal("S1", app.ExperimentDoc.Results.Sample.Name);
-            Assert.True(Instr.Answering("S2\nop2\n\n\n", () => inst.QuerySampleInformation()));
+            Assert.True(Host.Answering("S2\nop2\n\n\n", () => inst.QuerySampleInformation()));
             Assert.Equal("op2", app.ExperimentDoc.Results.Sample.Operator);
-            Assert.False(Instr.Answering("S3\n", () => inst.QuerySampleInformation()));
+            Assert.False(Host.Answering("S3\n", () => inst.QuerySampleInformation()));
             Assert.Equal("S2", app.ExperimentDoc.Results.Sample.Name);
 
             Assert.True(inst.RunProcedureFile(file));
@@ -173,8 +164,8 @@ namespace PyThunk.Tests
             var proc = inst.CreateTest();
             proc.add_step(RheologyStepType.Creep);
             proc.NameStr = "Sample R";
-            Assert.False(Instr.Answering("", () => inst.EditProcedure(proc)));
-            Assert.True(Instr.Answering("30\n\n\n\n\n", () => inst.EditProcedureStep(proc.get_step(0))));
+            Assert.False(Host.Answering("", () => inst.EditProcedure(proc)));
+            Assert.True(Host.Answering("30\n\n\n\n\n", () => inst.EditProcedureStep(proc.get_step(0))));
             Assert.Equal(30.0, proc.get_step(0).GetValue("Temperature"));
 
             Assert.True(inst.RunProcedure(proc));
