@@ -39,7 +39,7 @@ namespace CalroVex.CommonComponents.ApplicationSupport.Results
     /// <summary>A results document.</summary>
     public class ResultsDocBase : IAppDoc, IAppDocMain, IAppDocEx, IViewableDoc, IResultsDoc, IResultsDocEx, IResults
     {
-        public static string FileDialogFilter = "TRIOS files (*.tri)|*.tri|All files (*.*)|*.*";
+        public static string FileDialogFilter = "Results files (*.tri)|*.tri|All files (*.*)|*.*";
 
         public readonly List<AppView> Views = new List<AppView>();
         int transactions;

@@ -38,7 +38,7 @@ namespace PyThunk.Tests
                 for (int i = 0; f == null && i < 100; i++)
                 {
                     Thread.Sleep(100);
-                    f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == "Save TRIOS File");
+                    f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text.StartsWith("Save ") && x.Text.EndsWith(" File"));
                 }
                 if (f == null) return;
                 f.Invoke(new Action(() =>
