@@ -105,7 +105,9 @@ namespace CalroVex.HostStandIn
 
         public void StopTest(bool abort)
         {
-            if (RunState == RunState.Running || RunState == RunState.Paused) RunState = RunState.Ready;
+            if (RunState != RunState.Running && RunState != RunState.Paused) return;
+            if (RunningDoc != null) RunningDoc.RunningState = RunningState.Done;
+            RunState = RunState.Ready;
         }
 
         // control proxies

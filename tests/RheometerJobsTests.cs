@@ -172,8 +172,8 @@ namespace PyThunk.Tests
             Assert.Equal(RunState.Running, inst.InstrRunState);
             Assert.Equal("Sample R", app.ExperimentDoc.Results.Sample.Name);
             Assert.Same(proc.getProcedure(), app.ExperimentDoc.Results.Procedure);
-            inst.StopTest();
             Assert.Equal(proc.Id, inst.CloneExperiment(DataProxy.GetExperimentDoc()).Id);
+            inst.StopTest();
         }
 
         [Fact]
