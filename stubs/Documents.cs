@@ -42,7 +42,6 @@ namespace CalroVex.CommonComponents.ApplicationSupport.Results
         public static string FileDialogFilter = "Results files (*.tri)|*.tri|All files (*.*)|*.*";
 
         public readonly List<AppView> Views = new List<AppView>();
-        int transactions;
 
         public ResultsDocBase(string fileName)
         {
@@ -63,7 +62,6 @@ namespace CalroVex.CommonComponents.ApplicationSupport.Results
         public IInstrument Instrument { get; set; }
         public IAppViewSettings ActiveView { get; set; }
         public IEnumerable<IAppView> PhysicalViews { get { return Views.Cast<IAppView>(); } }
-        public bool InTransaction { get { return transactions > 0; } }
         /// <summary>The zone the graph shows.</summary>
         public int ActiveZone { get; set; }
 
@@ -77,8 +75,9 @@ namespace CalroVex.CommonComponents.ApplicationSupport.Results
 
         public AppViewType ActiveViewType { get { return ((AppViewSettingsBase)ActiveView).Type; } }
 
-        public void StartTransaction() { transactions++; }
-        public void EndTransaction() { if (transactions > 0) transactions--; }
+        /// <summary>The stand-in applies each change at once, so a transaction has nothing to hold.</summary>
+        public void StartTransaction() { }
+        public void EndTransaction() { }
 
         /// <summary>An experiment that has not run yet can run.</summary>
         public bool CheckCanRun() { return RunningState == RunningState.Ready; }

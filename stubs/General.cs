@@ -110,7 +110,6 @@ namespace CalroVex.CommonComponents.General
         public int GetInt() { return value == null ? 0 : Convert.ToInt32(value, CultureInfo.InvariantCulture); }
         public DateTime GetDateTime() { return value is DateTime ? (DateTime)value : DateTime.MinValue; }
         public string GetString() { return value == null ? "" : Convert.ToString(value, CultureInfo.InvariantCulture); }
-        public object RawValue { get { return value; } }
     }
 
     public class ScalarLocation
