@@ -31,7 +31,9 @@ namespace CalroVex.CommonComponents.PyThunk
 
         public DebugOutForm()
         {
-            form().Show();
+            // The form is made and shown on the application's UI thread, whose message loop runs
+            // the list box adds that StdOutText queues.
+            CalroVex.Utils.MainApp.App.InvokeForUI(new MethodInvoker(() => form().Show()));
         }
 
         /// underlying instance interface

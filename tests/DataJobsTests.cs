@@ -116,6 +116,13 @@ namespace PyThunk.Tests
             Assert.Equal(new[] { 37.5, 47.5, 57.5 }, eq.GetDoubleValues());
             m.GetVector("temp").SetDoubleValue(10, 0);
             Assert.Equal(17.5, eq.GetDoubleValue(0));
+            // a constant vector that is the zone's first column (index 0) is filled too
+            foreach (var add in new Func<DataMatrix, DataVector>[] { e => e.AddUserVector("j17_first", "", 5), e => e.xAddUserVector("j17_xfirst", "", "5") })
+            {
+                var first = new DataSet().GetMatrix(0);
+                first.SetRowCount(3);
+                Assert.Equal(new[] { 5.0, 5, 5 }, add(first).GetDoubleValues());
+            }
         }
 
         [Fact]

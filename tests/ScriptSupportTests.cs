@@ -53,7 +53,7 @@ namespace PyThunk.Tests
             var app = Host.Start();
             using (var ui = new UiThread(app))
             {
-                var sink = ui.Do(() => new DebugOutForm());
+                var sink = new DebugOutForm(); // off the UI thread, as a script makes it
                 sink.StdOutText("line 1");
                 new StdOutRedir(sink).write("line 2");
                 ui.OnOpen<Form>(f => f.Close(), f => f.Controls.OfType<ListBox>().Any(l => l.Items.Cast<string>().SequenceEqual(new[] { "line 1", "line 2" })));

@@ -356,9 +356,9 @@ namespace CalroVex.CommonComponents.PyThunk.Data
                         matrix.AddVariable(scalarId, ResultsColumn.DefaultValueType.Independant);                       
                     }
                     int col = matrix.GetVariableIndex(scalarId);
-                    // The column fill needs col > 0, so a variable at index 0 or missing
-                    // (negative) is added without its values being set.
-                    if (col > 0)
+                    // Every column, the first (index 0) included, is filled; a missing
+                    // variable (negative index) is left without values.
+                    if (col >= 0)
                     {
                         for (int i = 0; i < matrix.PointCount; i++)
                         {
@@ -401,7 +401,7 @@ namespace CalroVex.CommonComponents.PyThunk.Data
                         matrix.AddVariable(scalarId, ResultsColumn.DefaultValueType.Independant);
                     }
                     int col = matrix.GetVariableIndex(scalarId);
-                    if (col > 0)
+                    if (col >= 0)
                     {
                         for (int i = 0; i < matrix.PointCount; i++)
                         {
