@@ -117,12 +117,12 @@ namespace PyThunk.Tests
             m.GetVector("temp").SetDoubleValue(10, 0);
             Assert.Equal(17.5, eq.GetDoubleValue(0));
             // a constant vector that is the zone's first column (index 0) is filled too
-            foreach (var add in new Func<DataMatrix, DataVector>[] { e => e.AddUserVector("j17_first", "", 5), e => e.xAddUserVector("j17_xfirst", "", "5") })
-            {
-                var first = new DataSet().GetMatrix(0);
-                first.SetRowCount(3);
-                Assert.Equal(new[] { 5.0, 5, 5 }, add(first).GetDoubleValues());
-            }
+            var first = new DataSet().GetMatrix(0);
+            first.SetRowCount(3);
+            Assert.Equal(new[] { 5.0, 5, 5 }, first.AddUserVector("j17_first", "", 5).GetDoubleValues());
+            var xfirst = new DataSet().GetMatrix(0);
+            xfirst.SetRowCount(3);
+            Assert.Equal(new[] { 5.0, 5, 5 }, xfirst.xAddUserVector("j17_xfirst", "", "5").GetDoubleValues());
         }
 
         [Fact]
