@@ -168,8 +168,10 @@ namespace CalroVex.CommonComponents.PyThunk
         public bool ApplyAnalysisModel (string modelName)
         {
             // No wait happens here, so AddLastAnalysis may record a model that has not finished. A
-            // null result is still added to modelList and true is returned.
+            // null result (an unknown model name, say) is not recorded and false is returned.
             _lastModel = AnalysisHelper.ApplyAnalysisModel(modelName);
+            if (_lastModel == null)
+                return false;
             AddLastAnalysis();
             modelList.Add(_lastModel);
             return true;
@@ -193,9 +195,8 @@ namespace CalroVex.CommonComponents.PyThunk
         {
             _lastModel = AnalysisHelper.CreateModelNoView(modelName, zone, xVariableName, yVariableName);
 
-            // Throws if CreateModelNoView returns null, because IsValid is read without a null
-            // check.
-            return _lastModel.IsValid;
+            // No model (an unknown model name, say) gives false.
+            return _lastModel != null && _lastModel.IsValid;
         }
 
         public bool CreateModel(string modelName, DataMatrix zoneMatrix, string xVariableName, string yVariableName)

@@ -182,8 +182,7 @@ namespace CalroVex.CommonComponents.PyThunk
         public AppProxy()
         {
             // Constructing a proxy sends a save request for the experiment options with an empty
-            // file path. This runs even when no instrument is online, unlike
-            // saveExperimentOptions.
+            // file path. Like saveExperimentOptions, it is sent only when the instrument is online.
             var request = new RequestCenter.Request()
             {
                 Facility = "ExperimentOptions",
@@ -193,7 +192,8 @@ namespace CalroVex.CommonComponents.PyThunk
                         { "FILEPATH", "" }
                     }
             };
-            RequestCenter.RequestCenter.Manager.HandleRequest(request);
+            if (isOnlineInstrument)
+                RequestCenter.RequestCenter.Manager.HandleRequest(request);
         }
 
         public bool DoCommand(string cmdStr, string cmdParameter = null)
@@ -374,9 +374,7 @@ namespace CalroVex.CommonComponents.PyThunk
 
         public string ShowFolderOpen(string titleStr, string filterStr, string initialDirectory=null)
         {
-            // This opens a file dialog, not a folder picker, and the given directory is used as a
-            // file path. Its last segment becomes the file name and its parent becomes the start
-            // folder.
+            // This opens a file dialog, not a folder picker, that starts in the given directory.
             return showFileOpen(titleStr, filterStr, initialDirectory);
         }
 
@@ -515,6 +513,9 @@ namespace CalroVex.CommonComponents.PyThunk
 
         private string showFileOpen(string titleStr, string filterStr, string defaultFileStr = null)
         {
+            // A folder given without its trailing slash is the start folder, not a file name.
+            if (Directory.Exists(defaultFileStr))
+                defaultFileStr = FileProxy.pythonicFilePath(defaultFileStr);
             string rtnStr = string.Empty;
 
             MainApp.App.InvokeForUI(new Action(() =>
@@ -548,6 +549,9 @@ namespace CalroVex.CommonComponents.PyThunk
         }
         private string[] showFileMultiOpen(string titleStr, string filterStr, string defaultFileStr = null)
         {
+            // A folder given without its trailing slash is the start folder, not a file name.
+            if (Directory.Exists(defaultFileStr))
+                defaultFileStr = FileProxy.pythonicFilePath(defaultFileStr);
             // This starts empty, so cancelling returns a zero-length array, never null.
             string[] selectedFiles = new string[] { };
 

@@ -123,9 +123,9 @@ namespace CalroVex.CommonComponents.PyThunk
 
             if (timeInSeconds > 0)
             {
-                // Started here so the first CountdownTimerTick sleeps only the remainder of the
-                // first second.
-                _countDownStopWatch.Start();
+                // Restarted here, from zero even after an earlier countdown, so the first
+                // CountdownTimerTick sleeps only the remainder of the first second.
+                _countDownStopWatch.Restart();
                 InCountdown = true;
 
                 // The form is created asynchronously on the UI thread, so timerForm may still be

@@ -28,9 +28,8 @@ namespace CalroVex.CommonComponents.PyThunk
             }
 
             ushort id = 15006;
-            // The exception type and the first traceback line share a line because no newline is
-            // added after the header.
-            StringBuilder sb = new StringBuilder("AutoPilot Exception: " + exType);
+            // The header line holds the exception type; the traceback lines follow it.
+            StringBuilder sb = new StringBuilder("AutoPilot Exception: " + exType + System.Environment.NewLine);
             foreach (string str in traceBack)
             {
                 sb.AppendLine(str);

@@ -189,6 +189,9 @@ namespace CalroVex.CommonComponents.PyThunk
         #region Begin Private private
         private string[] showFileMultiOpen(string titleStr, string filterStr, string defaultFileStr = null)
         {
+            // A folder given without its trailing slash is the start folder, not a file name.
+            if (Directory.Exists(defaultFileStr))
+                defaultFileStr = pythonicFilePath(defaultFileStr);
             // Stays an empty array when the dialog is cancelled, so callers never receive null.
             var selectedFiles = new string[0];
 
@@ -224,6 +227,9 @@ namespace CalroVex.CommonComponents.PyThunk
 
         private string showFileOpen(string titleStr, string filterStr, string defaultFileStr = null)
         {
+            // A folder given without its trailing slash is the start folder, not a file name.
+            if (Directory.Exists(defaultFileStr))
+                defaultFileStr = pythonicFilePath(defaultFileStr);
             var rtnStr = string.Empty;
 
             MainApp.App.InvokeForUI(new Action(() =>

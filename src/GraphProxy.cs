@@ -65,8 +65,8 @@ namespace CalroVex.CommonComponents.PyThunk
         {
             KnownColor kc;
             // The color must parse as a KnownColor name, and the match is case-sensitive. An empty
-            // string fails to parse, so it also aborts the script.
-            if (!Enum.TryParse(color, out kc))
+            // string keeps the default color.
+            if (color != "" && !Enum.TryParse(color, out kc))
             {
                 PyNotify.PostErrorAbort(PyNotifyId.InvalidColor);
                 return;

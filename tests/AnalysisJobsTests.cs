@@ -171,6 +171,7 @@ namespace PyThunk.Tests
             Assert.True(a.LoadAnalysisDocument(file));
             Assert.True(a.ApplyLibraryModel("Peak"));
             Assert.True(a.ApplyAnalysisModel("Mean"));
+            Assert.False(a.ApplyAnalysisModel("NoSuchModel"));
             Assert.Equal(2, rows(file).Length);
             Assert.True(a.AppendAnalysisResults(file));
             Assert.True(a.AppendAnalysisResults(file));

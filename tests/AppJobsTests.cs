@@ -105,10 +105,10 @@ namespace PyThunk.Tests
         public void OfflineExperimentOptionsPostInstrumentOfflineAndSendNothing()
         {
             Host.Start(online: false);
-            var proxy = new AppProxy();
             List<TANotificationCenter.Notification> posts = null;
             var sent = Seen.Requests(() => posts = Seen.Posts("SH_ERRORABORT", () =>
             {
+                var proxy = new AppProxy();
                 proxy.loadExperimentOptions("/tmp/a.opt");
                 proxy.saveExperimentOptions("/tmp/b.opt");
                 proxy.refreshExperimentOptions();

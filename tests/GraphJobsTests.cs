@@ -61,7 +61,7 @@ namespace PyThunk.Tests
         }
 
         [Fact]
-        public void AnnotationNeedsAKnownColorNameAndOffsetsFrom0To100()
+        public void AnnotationNeedsAKnownColorNameOrNoneAndOffsetsFrom0To100()
         {
             var app = Host.Start();
             GraphData.Temps(rising);
@@ -74,9 +74,9 @@ namespace PyThunk.Tests
                 g.AddAnnotationToActiveGraph("a", "Red", 10, 100.5);
                 g.AddAnnotationToActiveGraph("a", "Red", 0, 100);
                 g.AddAnnotationToActiveGraph("a", "Red", 100, 0);
-                Assert.Equal(new[] { PyNotifyId.InvalidColor, PyNotifyId.InvalidColor, PyNotifyId.InvalidCoordinates, PyNotifyId.InvalidCoordinates }, aborts.Ids);
+                Assert.Equal(new[] { PyNotifyId.InvalidColor, PyNotifyId.InvalidCoordinates, PyNotifyId.InvalidCoordinates }, aborts.Ids);
             }
-            Assert.Equal(new[] { "a (Red) at 0,0", "a (Red) at 10000,10000" }, GraphData.Active(app).Annotations);
+            Assert.Equal(new[] { "a () at 1000,9000", "a (Red) at 0,0", "a (Red) at 10000,10000" }, GraphData.Active(app).Annotations);
         }
 
         [Fact]

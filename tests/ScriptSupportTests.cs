@@ -143,7 +143,12 @@ namespace PyThunk.Tests
             {
                 var clock = Stopwatch.StartNew();
                 b.ShowCountdownTimer(30, windowed: true, prompt: "Hold on");
-                ui.OnOpen<Form>(f => Assert.Equal(("Autopilot Timer", true), (f.Text, f.Controls.Cast<Control>().Any(p => p.Controls[0].Text == "Hold on"))), isTimer);
+                Control clockLabel = null;
+                ui.OnOpen<Form>(f =>
+                {
+                    Assert.Equal(("Autopilot Timer", true), (f.Text, f.Controls.Cast<Control>().Any(p => p.Controls[0].Text == "Hold on")));
+                    clockLabel = f.Controls[0].Controls[0];
+                }, isTimer);
                 var sent = Seen.Requests(() => { Assert.True(b.CountdownTimerTick()); Assert.True(b.CountdownTimerTick()); });
                 Assert.InRange(clock.ElapsedMilliseconds, 1900, 3500);
                 Assert.Equal(new[] { "timer:0", "timer:1" }, sent.Where(r => r.Command == "SCRIPT_STATUS").Select(r => r.Info["STATUS_STRING_2"]));
@@ -152,6 +157,9 @@ namespace PyThunk.Tests
                 Assert.False(b.CountdownTimerTick());
                 Assert.InRange(clock.ElapsedMilliseconds, 0, 100);
                 Assert.Empty(ui.Do(() => Application.OpenForms.Cast<Form>().Where(isTimer).ToArray()));
+                string shown = ui.Do(() => clockLabel.Text);
+                Thread.Sleep(1500);
+                Assert.Equal(shown, ui.Do(() => clockLabel.Text));
             }
         }
 

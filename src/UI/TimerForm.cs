@@ -48,7 +48,7 @@ namespace CalroVex.CommonComponents.PyThunk.UI {
 					TextAlign = ContentAlignment.BottomCenter,
 					Dock = DockStyle.Fill,
 					Text = "--.--",
-					Font = new Font("Ariel", timerFontSize)
+					Font = new Font("Arial", timerFontSize)
 				};
 
 				msg = new Label() {
@@ -56,7 +56,7 @@ namespace CalroVex.CommonComponents.PyThunk.UI {
 					TextAlign = ContentAlignment.TopCenter,
 					Dock = DockStyle.Fill,
 					Text = prompt,
-					Font = new Font("Ariel", 24)
+					Font = new Font("Arial", 24)
 				};
 
 				_topPanel = new Panel() {
@@ -85,7 +85,7 @@ namespace CalroVex.CommonComponents.PyThunk.UI {
 					TextAlign = ContentAlignment.MiddleCenter,
 					Dock = DockStyle.Fill,
 					Text = "--.--",
-					Font = new Font("Ariel", timerFontSize)
+					Font = new Font("Arial", timerFontSize)
 				};
 
 				msg = new Label() {
@@ -93,7 +93,7 @@ namespace CalroVex.CommonComponents.PyThunk.UI {
 					TextAlign = ContentAlignment.MiddleCenter,
 					Dock = DockStyle.Fill,
 					Text = prompt,
-					Font = new Font("Ariel", 64)
+					Font = new Font("Arial", 64)
 				};
 
 				_topPanel = new Panel() {
@@ -155,6 +155,8 @@ namespace CalroVex.CommonComponents.PyThunk.UI {
 				};
 
 				timer.Start();
+				// The timer stops with the form; else it keeps ticking into the closed form.
+				FormClosed += (cs, ca) => timer.Dispose();
 			};
 
 			FormClosed += (s, a) => {
