@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using CalroVex.CommonComponents.General;
 using CalroVex.CommonComponents.PyThunk;
 using CalroVex.CommonComponents.PyThunk.Data;
 using CalroVex.CommonComponents.PyThunk.Instrument;
@@ -144,14 +145,28 @@ namespace PyThunk.Tests
             var none = proc.add_step(RheologyStepType.Creep, "{\"Temperature\":40}");
             Assert.Equal(ProcedureType.None, none.ProcedureStep.ProcedureType);
             Assert.Equal(4, proc.step_count);
-            Assert.False(proc.get_step(4).IsValid);
+            var empty = proc.get_step(4);
+            Assert.False(empty.IsValid);
             Assert.False(proc.get_step(-1).IsValid);
+            Assert.Equal("{}", empty.ToJson());
+            Assert.True(double.IsNaN(empty.GetValue("Temperature")));
+            Assert.False(empty.SetValue("Temperature", 1.0) || empty.UpdateParameters(new Dictionary<string, string> { { "Temperature", "1" } }));
 
             Assert.True(freq.UpdateParameters(new Dictionary<string, string> { { "Temperature", "40" }, { "Step name", "warm" } }));
             Assert.True(freq.UpdateParameters(new Dictionary<string, object> { { "Angular frequency", 5L }, { "Step name", "osc" } }));
             Assert.Equal(40.0, freq.GetValue("Temperature"));
             Assert.Equal(5.0, freq.parameter_dictionary["Angular frequency"]);
             Assert.Equal("osc", freq.parameter_dictionary["Step name"]);
+            Assert.True(freq.UpdateParameters(new Dictionary<string, object> { { "Step name", 2L } }));
+            Assert.Equal("2", freq.parameter_dictionary["Step name"]);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.True(freq.UpdateParameters(new Dictionary<string, string> { { "Temperature", "40.5" } }));
+                Assert.Equal(40.5, freq.GetValue("Temperature"));
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
 
             var ds = new DataSet();
             Assert.Equal(0, inst.CloneExperiment(ds).step_count);
@@ -256,6 +271,7 @@ namespace PyThunk.Tests
         {
             var inst = start(out var app);
             var rt = (RealTimeParamProxy)inst.RealTimeParameters;
+            app.Instrument.ProcScalars(ProcedureType.Run).Add(new Scalar(ScalarManager2.Instance.Define("Unlinked signal")));
             Assert.Equal(StandInInstrument.SignalNames, rt.SignalNames);
             Assert.True(rt.HasSignal("Temperature"));
             Assert.False(rt.HasSignal("temperature"));

@@ -103,9 +103,11 @@ namespace PyThunk.Tests
 
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json");
             Assert.False(inst.LoadProcedureFile(file));
-            File.WriteAllText(file, "{\"Segments\":[{\"Name\":\"Ramp\",\"Values\":{\"Rate\":20}}]}");
             tests.Current = plain;
             plain.Status = MercuryTestStatus.Queued;
+            Assert.False(inst.RunProcedureFile(file));
+            Assert.Equal(MercuryTestStatus.Queued, plain.Status);
+            File.WriteAllText(file, "{\"Segments\":[{\"Name\":\"Ramp\",\"Values\":{\"Rate\":20}}]}");
             Assert.True(inst.RunProcedureFile(file));
             Assert.Equal("Ramp", ((Test)plain).Procedure.Segments.Single().Name);
             Assert.Equal(MercuryTestStatus.Running, plain.Status);

@@ -44,7 +44,8 @@ namespace CalroVex.CommonComponents.PyThunk.Instrument {
 				return iS.TimeApplied;
 			}
 			catch (Exception) {
-				return DateTime.Now;
+				// No node or no applied time: the calibration reads as never applied.
+				return DateTime.MinValue;
 			}
 			
 		}

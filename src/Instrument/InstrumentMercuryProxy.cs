@@ -117,15 +117,15 @@ namespace CalroVex.CommonComponents.PyThunk.Instrument {
 			}
 		}
 		/// <summary>
-		/// LoadProcedureFile already catches its own errors, so a failed load still goes on to run
-		/// whatever procedure is current.
+		/// A failed load returns false without running whatever procedure is current.
 		/// </summary>
 		public override bool RunProcedureFile(string procFileName) {
 			try {
-				LoadProcedureFile(procFileName);
+				if (!LoadProcedureFile(procFileName))
+					return false;
 				return RunTest();
 			} catch (Exception) {
-				return true;
+				return false;
 			}
 		}
 		public override IMercuryProcedure CreateMethod() {

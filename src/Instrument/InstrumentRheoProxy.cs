@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using CalroVex.CommonComponents.Variables;
 using CalroVex.CommonComponents.ResultsHandler;
@@ -70,7 +71,7 @@ namespace CalroVex.CommonComponents.PyThunk.Instrument {
 						retv = pstep.SetValue(sparamName, (int)paramValue);
 					else if (paramValue.GetType() == typeof(string)) {
 						double value;
-						if (double.TryParse((string)paramValue, out value))
+						if (double.TryParse((string)paramValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
 							retv = pstep.SetValue(sparamName, value);
 					}
 					if(!retv)

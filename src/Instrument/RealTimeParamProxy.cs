@@ -197,8 +197,9 @@ namespace CalroVex.CommonComponents.PyThunk.Instrument
             {
                 General.ScalarDefinition sc = General.ScalarManager2.Instance.GetScalarDefinition(paramID);
                 Variables.IVariableDisplay variable = Variables.VariablesManager.Instance.FindVariable(sc.VariableId);
-                // Empty names are skipped so they cannot collide under an empty key.
-                if (variable.Name != string.Empty)
+                // Scalars whose variable cannot be found, and empty names, are skipped so they
+                // cannot collide under an empty key.
+                if (variable != null && variable.Name != string.Empty)
                 {
                     // Add throws if two parameters share a name that differs only in case.
                     mapDict.Add(variable.Name.ToLowerInvariant(), paramID);

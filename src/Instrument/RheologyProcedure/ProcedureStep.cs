@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using InstrumentGen = CalroVex.CommonComponents.ResultsHandler.InstrumentGeneral;
 using CalroVex.CommonComponents.ResultsHandler.InstrumentGeneral;
 using Newtonsoft.Json;
@@ -48,8 +49,9 @@ namespace CalroVex.CommonComponents.PyThunk.Instrument.RheologyProcedure
             get
             {
                Dictionary<string, object> dict = new Dictionary<string, object>();
-                // Unlike parameter_names, this does not check IsValid, so it throws on an empty
-                // step.
+                // Like parameter_names, an empty step gives an empty dictionary.
+                if (!IsValid)
+                    return dict;
                 foreach (General.Scalar scalar in procChild.ScalarPool.MainBucket)
                 {
                     General.ScalarDefinition definition = General.ScalarManager2.Instance.GetScalarDefinition(scalar.Id);
@@ -128,20 +130,20 @@ namespace CalroVex.CommonComponents.PyThunk.Instrument.RheologyProcedure
 
         public bool UpdateParameters(Dictionary<string, string> parameterDictionary)
         {
-            // The result reflects only the last matched key, not whether all of them succeeded. It
-            // stays false when no key matches.
-            bool bSuccess = false;
+            // The result is true only when every matched key is set. It stays false when no key
+            // matches.
+            bool bSuccess = false, bFailed = false;
             foreach (var kvp in parameterDictionary)
             {
                 General.Scalar scalar = findScalar(kvp.Key);
                 if (scalar != null)
                 {
+                    bSuccess = false;
                     if (scalar.IsNumeric)
                     {
                         double dVal = double.NaN;
-                        // The parse uses the current culture, so "1,5" and "1.5" are read
-                        // differently depending on locale settings.
-                        if (double.TryParse(kvp.Value, out dVal))
+                        // Numbers are read with a period as the decimal mark, whatever the culture.
+                        if (double.TryParse(kvp.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dVal))
                         {
                             bSuccess = scalar.SetNumericValue(dVal);
                         }
@@ -150,14 +152,15 @@ namespace CalroVex.CommonComponents.PyThunk.Instrument.RheologyProcedure
                     {
                         bSuccess = scalar.SetValue(kvp.Value);
                     }
+                    bFailed |= !bSuccess;
                 }
             }
-            return bSuccess;
+            return bSuccess && !bFailed;
         }
 
         public bool UpdateParameters(Dictionary<string, object> parameterDictionary)
         {
-            bool bSuccess = false;
+            bool bSuccess = false, bFailed = false;
             foreach (var kvp in parameterDictionary)
             {
                 General.Scalar scalar = findScalar(kvp.Key);
@@ -165,18 +168,19 @@ namespace CalroVex.CommonComponents.PyThunk.Instrument.RheologyProcedure
                 {
                     if (scalar.IsNumeric)
                     {
-                        double dVal = Convert.ToDouble(kvp.Value);
+                        double dVal = Convert.ToDouble(kvp.Value, CultureInfo.InvariantCulture);
                         bSuccess = scalar.SetNumericValue(dVal);
                     }
                     else
                     {
-                        // The direct cast throws if a JSON number reaches a string scalar.
-                        string strVal = (string)kvp.Value;
+                        // A JSON number reaching a string scalar is written as its text.
+                        string strVal = Convert.ToString(kvp.Value, CultureInfo.InvariantCulture);
                         bSuccess = scalar.SetValue(strVal);
                     }
+                    bFailed |= !bSuccess;
                 }
             }
-            return bSuccess;
+            return bSuccess && !bFailed;
         }
 
         #endregion // IProcedureStep
@@ -221,7 +225,7 @@ namespace CalroVex.CommonComponents.PyThunk.Instrument.RheologyProcedure
             // step's own main bucket.
             Guid knownName = General.ScalarManager2.Instance.Lookup(scalarName);
             // A name that is known globally but absent from this step gives null.
-            if (knownName != Guid.Empty && procChild.ScalarPool.MainBucket.Contains(knownName))
+            if (knownName != Guid.Empty && IsValid && procChild.ScalarPool.MainBucket.Contains(knownName))
             {
                 return procChild.ScalarPool.MainBucket[knownName];
             }
