@@ -101,6 +101,8 @@ namespace PyThunk.Tests
             zone.ProcedureType = ProcedureType.Oscillation;
             zone.RampType = (int)OscillationRampType.AmplitudeSweep;
             Assert.Equal(RheologyStepType.Amplitude, m.StepType);
+            var bare = new DataMatrix(zone.Matrix);
+            Assert.Equal(((int)ProcedureType.Oscillation, (int)OscillationRampType.AmplitudeSweep), (bare.ProcedureType, bare.RampType));
         }
 
         [Fact]

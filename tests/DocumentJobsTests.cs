@@ -196,14 +196,14 @@ namespace PyThunk.Tests
         }
 
         [Fact]
-        public void J15_SaveAndCloseActiveInPromptModeAsksWithTheSaveDialogAndKeepsTheDocument()
+        public void J15_SaveAndCloseActiveInPromptModeAsksWithTheSaveDialogThenCloses()
         {
             var app = Host.Start();
             new DataSet();
             Docs.AnswerSaveDialog(app.DataFolder + "/asked.dat");
             DataProxy.SaveAndCloseActiveDocument(CloseMode.Prompt);
             Assert.True(File.Exists(app.DataFolder + "/asked.tri"));
-            Assert.Equal(1, DataProxy.DocCount);
+            Assert.Equal(0, DataProxy.DocCount);
         }
 
         [Fact]
@@ -262,6 +262,7 @@ namespace PyThunk.Tests
             Assert.Equal(new[] { "Doc run count", "Doc run date", "Doc mass", "Doc pan", "Target" }, ds.GetScalars());
             Assert.Equal(12.5, ds.GetScalarValue("Target"));
 
+            ds.SetMetaData("lab", "south");
             ds.SetMetaData("lab", "north");
             Assert.Equal(new[] { "batch", "lab" }, ds.MetaDataKeys);
             Assert.Equal("north", ds.GetMetaData("lab"));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 using CalroVex.CommonComponents.General;
@@ -31,8 +32,8 @@ namespace CalroVex.CommonComponents.PyThunk.Data
         }
 
         /// <summary>
-        /// Zone index 0 is stored, but Zone still needs a parent file, which this constructor
-        /// leaves null.
+        /// Zone index 0 is stored and the parent file is left null; Zone is then the matrix's own
+        /// zone.
         /// </summary>
         public DataMatrix(ResultsMatrix m)
         {
@@ -327,8 +328,8 @@ namespace CalroVex.CommonComponents.PyThunk.Data
             {
                 string eqnStr = (string)obj;
                 double d = double.NaN;
-                // Parsing follows the current culture's number format.
-                if (double.TryParse(eqnStr, out d)) val0 = d;
+                // Numbers are read with a period as the decimal mark, whatever the culture.
+                if (double.TryParse(eqnStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d)) val0 = d;
                 else eqnStr0 = eqnStr;
             }
             else if (t == typeof(float))
@@ -451,9 +452,8 @@ namespace CalroVex.CommonComponents.PyThunk.Data
         {
             get
             {
-                // Throws when there is no parent file, which is the case for matrices built from a
-                // ResultsMatrix alone.
-                return resultsParent[zoneIndex];
+                // A matrix built from a ResultsMatrix alone has no parent file and uses its own zone.
+                return resultsParent != null ? resultsParent[zoneIndex] : matrix.Zone;
             }
         }
 

@@ -174,9 +174,10 @@ namespace CalroVex.CommonComponents.PyThunk.Data
                         activeDoc.Close();
                         break;
                     case CloseMode.Prompt:
-                        // Prompt mode here shows a Save As dialog and saves; this branch never
-                        // calls Close.
+                        // Prompt mode shows a Save As dialog and saves, then closes; a document
+                        // still unsaved (the dialog cancelled) asks before it is closed.
                         SaveAsActiveDocument();
+                        activeDoc.Close(promptForSave: true);
                         break;
                     case CloseMode.Save:
                         if (activeDoc.Results.Doc.Dirty)
@@ -522,7 +523,8 @@ namespace CalroVex.CommonComponents.PyThunk.Data
         {
             PyNotify.AbortIfNull(fileName);
             PyNotify.AbortIfNull(rowStrings);
-            String dirname = System.IO.Path.GetDirectoryName(fileName);
+            // A bare file name is in the current directory.
+            String dirname = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(fileName));
             try
             {
                 // Creates any missing parent directories; a failure aborts with InvalidDir.

@@ -51,9 +51,10 @@ namespace CalroVex.CommonComponents.PyThunk.Data
             }
             IsHidden = isHidden;
 
-            // Always adds one zone after creation, so a new DataSet has at least one matrix past
-            // the index-row matrix.
-            AddMatrix();    // Must go beyond IndexRowMatrix
+            // Adds one zone after creation, so a new DataSet has at least one matrix past the
+            // index-row matrix; a failed creation leaves it invalid.
+            if (IsValid)
+                AddMatrix();    // Must go beyond IndexRowMatrix
 
             // Hidden new docs are not registered with the file manager until UnHide.
             if (!IsHidden)
@@ -165,9 +166,8 @@ namespace CalroVex.CommonComponents.PyThunk.Data
         {
             if (IsValid)
             {
-                // Dictionary.Add throws if the key already exists, so this cannot overwrite a
-                // value.
-                results.Doc.Metadata.Add(key, value);
+                // A key that already exists gets the new value.
+                results.Doc.Metadata[key] = value;
             }
         }
 
