@@ -196,7 +196,7 @@ namespace CalroVex.CommonComponents.PyThunk
             _lastModel = AnalysisHelper.CreateModelNoView(modelName, zone, xVariableName, yVariableName);
 
             // No model (an unknown model name, say) gives false.
-            return _lastModel != null && _lastModel.IsValid;
+            return IsValid;
         }
 
         public bool CreateModel(string modelName, DataMatrix zoneMatrix, string xVariableName, string yVariableName)

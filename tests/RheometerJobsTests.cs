@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using CalroVex.CommonComponents.General;
 using CalroVex.CommonComponents.PyThunk;
 using CalroVex.CommonComponents.PyThunk.Data;
@@ -159,14 +161,14 @@ namespace PyThunk.Tests
             Assert.Equal("osc", freq.parameter_dictionary["Step name"]);
             Assert.True(freq.UpdateParameters(new Dictionary<string, object> { { "Step name", 2L } }));
             Assert.Equal("2", freq.parameter_dictionary["Step name"]);
-            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
             try
             {
                 Assert.True(freq.UpdateParameters(new Dictionary<string, string> { { "Temperature", "40.5" } }));
                 Assert.Equal(40.5, freq.GetValue("Temperature"));
             }
-            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
 
             var ds = new DataSet();
             Assert.Equal(0, inst.CloneExperiment(ds).step_count);
